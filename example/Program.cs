@@ -26,10 +26,11 @@ namespace ValteTor.Example
       entry.LicenseID = args[1];
       entry.Password = args[2];
       entry.Enabled = true;
-      Console.WriteLine("Serialized: {0}", entry.Serialized);
+      string serialized = entry.Serialized;
+      Console.WriteLine("Serialized: {0}", serialized);
 
       CValteTorEntry read = new CValteTorEntry();
-      read.Serialized = entry.Serialized;
+      read.Serialized = serialized;
       Console.WriteLine("Read back: product {0}, licence {1}, password {2}, enabled {3}, version {4}",
         read.ProductID, read.LicenseID, read.Password, read.Enabled, read.Version);
       return 0;
