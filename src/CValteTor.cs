@@ -556,7 +556,7 @@ namespace ValteTor
     /// -1 means not checked yet, 0 means the check failed and 1 means the library is signed,
     /// matching the Signature_* constants.
     /// </summary>
-    private int m_fSignature = -1;
+    private int m_fSignature = Signature_Unknown;
 
     /// <summary>
     /// Checks that the loaded DPLIC.DLL carries the expected publisher key and passes
@@ -565,9 +565,9 @@ namespace ValteTor
     /// </summary>
     public bool IsSignedLibrary()
     {
-      if (-1 != m_fSignature)
+      if (Signature_Unknown != m_fSignature)
       {
-        if (1 != m_fSignature)
+        if (Signature_Ok != m_fSignature)
         {
           return false;
         }
@@ -608,7 +608,7 @@ namespace ValteTor
 
       // Every outcome, including a failed load or a failed path lookup, is cached as 0, so this
       // instance never retries the check.
-      m_fSignature = ret ? 1 : 0;
+      m_fSignature = ret ? Signature_Ok : Signature_Invalid;
       return ret;
 
     }
