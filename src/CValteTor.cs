@@ -578,13 +578,12 @@ namespace ValteTor
       IntPtr hMod = GetModuleHandleA(DPLIC_DLL);
       if (IntPtr.Zero == hMod) // File is not loaded yet 
       {
-        IntPtr p = IntPtr.Zero;
         try
         {
           // Calling any export forces the loader to map DPLIC.DLL so its handle and path can be
           // read; the zero pointer is passed as a harmless argument, and a load failure lands in
           // the empty catch and leaves hMod at zero.
-          DPLicFree(p);// load it before accessing (hack)
+          DPLicFree(IntPtr.Zero);// load it before accessing (hack)
           hMod = GetModuleHandleA(DPLIC_DLL);
         }
         catch
@@ -684,8 +683,8 @@ namespace ValteTor
       using (UnmanagedPointer guidPtr = new UnmanagedPointer(Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Guid)))))
       using (UnmanagedPointer wvtDataPtr = new UnmanagedPointer(Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WINTRUST_DATA)))))
       {
-        IntPtr pGuid = (IntPtr)guidPtr;
-        IntPtr pWvtData = (IntPtr)wvtDataPtr;
+        IntPtr pGuid = guidPtr;
+        IntPtr pWvtData = wvtDataPtr;
 
 
         Marshal.StructureToPtr(actionGenericVerify, pGuid, false);
@@ -719,9 +718,7 @@ namespace ValteTor
         // rejected without a trust call.
         if (pubkey.SequenceEqual(btDPPubKey))
         {
-          uint result = WinVerifyTrust(szFileName);
-
-          retVal = (0 == result);
+          retVal = (0 == WinVerifyTrust(szFileName));
         }
       }
       catch (System.Exception)
