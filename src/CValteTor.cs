@@ -596,12 +596,12 @@ namespace ValteTor
       // and yields false.
       if (IntPtr.Zero != hMod)// 0 and exceptions here uniformly
       {
-        StringBuilder tStr = new StringBuilder(512);
+        StringBuilder modulePath = new StringBuilder(512);
         // GetModuleFileNameA returns 0 on failure; the path is read only on a nonzero length into
         // the 512-character buffer.
-        if (0 != GetModuleFileNameA(hMod, tStr, tStr.Capacity))
+        if (0 != GetModuleFileNameA(hMod, modulePath, modulePath.Capacity))
         {
-          ret = IsSigned(tStr.ToString());
+          ret = IsSigned(modulePath.ToString());
         }
       }
 
@@ -676,7 +676,7 @@ namespace ValteTor
       Guid actionGenericVerify = new Guid("{00AAC56B-CD44-11d0-8CC2-00C04FC295EE}");
       WINTRUST_FILE_INFO fileInfo = new WINTRUST_FILE_INFO(fileName, Guid.Empty);
       WINTRUST_DATA wvtData = new WINTRUST_DATA(fileInfo);
-      uint _ret = 0;
+      uint ret = 0;
 
       // Both buffers are allocated with AllocHGlobal and freed with FreeHGlobal when each using
       // block ends, so they live only for the span of the call.
@@ -691,14 +691,14 @@ namespace ValteTor
         Marshal.StructureToPtr(wvtData, pWvtData, false);
 
         // An IntPtr of -1 is INVALID_HANDLE_VALUE, which tells WinVerifyTrust not to show any UI.
-        _ret = WinVerifyTrust(new IntPtr(-1), pGuid, pWvtData);
+        ret = WinVerifyTrust(new IntPtr(-1), pGuid, pWvtData);
 
         // This releases only the Guid copy. The buffers behind both pointers are freed by the
         // UnmanagedPointer wrappers when the using blocks end.
         Marshal.DestroyStructure(pGuid, typeof(Guid));
       }
 
-      return _ret;
+      return ret;
     }
 
     /// <summary>
